@@ -540,9 +540,7 @@ public class CONSTS : MonoBehaviour {
     public static string _S_UTCTime { get { return _D_UTCTime_Mils.ToString(); } }
     public static double _D_UTCTime_Mils {
         get {
-            // This is milliseconds since UTC midnight, not since the epoch, so it wraps to 0 every
-            // day.
-            return DateTime.UtcNow.TimeOfDay.TotalMilliseconds;
+            return DateTime.UtcNow.Subtract(new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds;
         }
     }
     public static long _L_UTCTime_Ss {
