@@ -208,13 +208,11 @@ namespace UnityEngine {
         // A new scene: what the last one started ends, but for objects marked DontDestroyOnLoad.
         internal static void LoadScene() {
             Predicate<MonoBehaviour> unloaded = b => !b.gameObject.dontDestroyOnLoad;
-            foreach (MonoBehaviour behaviour in pendingStarts.Concat(coroutines.Select(c => c.owner)).Concat(invokes.Select(i => i.owner)).ToArray()) {
-                behaviour.destroyed |= unloaded(behaviour);
-            }
             pendingStarts.RemoveAll(unloaded);
             coroutines.RemoveAll(c => unloaded(c.owner));
             invokes.RemoveAll(i => unloaded(i.owner));
             LeanTween.cancelAll();
+            lastFrame = Now;
             Ended = false;
         }
 
