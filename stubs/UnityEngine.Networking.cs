@@ -147,7 +147,6 @@ namespace UnityEngine.Networking {
         }
 
         public override bool isDone { get { return request.isDone; } }
-        public override float progress { get { return request.isDone ? 1f : 0f; } }
     }
 
     public class DownloadHandler {
