@@ -10,7 +10,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Web;
 using StbImageSharp;
-using UnityEngine.Networking;
 
 namespace UnityEngine {
     public class WWW : IDisposable {
