@@ -77,7 +77,7 @@ namespace UnityEngine {
 }
 
 namespace UnityEngine.Networking {
-    public class UnityWebRequest {
+    public class UnityWebRequest : IDisposable {
         readonly HttpMethod method;
         readonly WWWForm form;
         readonly CancellationTokenSource cancel = new CancellationTokenSource();
@@ -135,6 +135,10 @@ namespace UnityEngine.Networking {
 
         public void Abort() {
             cancel.Cancel();
+        }
+
+        public void Dispose() {
+            cancel.Dispose();
         }
     }
 

@@ -73,7 +73,15 @@ public class LauncherTests : IDisposable {
 
     [Fact]
     public void FirstStartInstallsTheGameAndTheNextStartIsUpToDate() {
-        Install();
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        // A comma for the decimal separator, while the server sends the archive's size with a dot.
+        CultureInfo.CurrentCulture = new CultureInfo("fr-FR");
+        try {
+            Install();
+        }
+        finally {
+            CultureInfo.CurrentCulture = culture;
+        }
         Assert.True(File.Exists(Field("pathToApp")));
         Assert.True(VersionChecker.Instance.Play.gameObject.activeSelf);
         Assert.Equal("2.0", PlayerPrefs.GetString("gv", "0"));

@@ -125,10 +125,9 @@ public class APICall : MonoBehaviour {
     public static void POST(string in_url, Dictionary<string, string> in_params, Action<UnityWebRequest> in_onSuccess = null, Action<UnityWebRequest> in_onError = null, bool in_isHighPriority = false) {
         var form = new WWWForm();
 
-        // in_params must not be null here. Values are URL-escaped before they are added to the
-        // form.
+        // in_params must not be null here. The form escapes the values itself.
         foreach (KeyValuePair<string, string> item in in_params) {
-            form.AddField(item.Key, WWW.EscapeURL(item.Value));
+            form.AddField(item.Key, item.Value);
         }
 
         POST(in_url, form, in_onSuccess, in_onError, in_isHighPriority);
@@ -160,9 +159,8 @@ public class APICall : MonoBehaviour {
                             cOnSuccess(request);
                         }
                         if (in_onSuccess != null) {
-                            // The rectangle uses the size of the static texture t, which the first
-                            // callback in the chain sets. That callback runs before this line.
-                            in_onSuccess(Sprite.Create(DownloadHandlerTexture.GetContent(request), new Rect(0, 0, t.width, t.height), new Vector2(0, 0)));
+                            Texture2D texture = DownloadHandlerTexture.GetContent(request);
+                            in_onSuccess(Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0, 0)));
                         }
                     };
                 }
@@ -172,8 +170,6 @@ public class APICall : MonoBehaviour {
             WSRequest wsr = new WSRequest {
                 webRequest = UnityWebRequestTexture.GetTexture(in_url),
                 onSuccess = response => {
-                    // The texture is kept in the static t so that callbacks chained later on this
-                    // URL can read its size.
                     t = DownloadHandlerTexture.GetContent(response);
                     if (in_onSuccess != null) {
                         in_onSuccess(Sprite.Create(t, new Rect(0f, 0f, t.width, t.height), new Vector2(0f, 0f)));
@@ -245,9 +241,9 @@ public class APICall : MonoBehaviour {
             }
 
             try {
-                // The queue may have been emptied by CancelAll or OnLoggedOut while this request
-                // was awaited.
-                if (_WSCalls.Count == 0 || request == null) {
+                // This request may have been removed from the queue by CancelAll or OnLoggedOut
+                // while it was awaited.
+                if (_targetWSC == null || _targetWSC.webRequest != request) {
                     continue;
                 }
 
@@ -261,18 +257,20 @@ public class APICall : MonoBehaviour {
                             _targetWSC.onSuccess(request);
                         }
                     }
-                    // The URL is freed after the callbacks run, so later image calls for it start
-                    // a new download.
-                    _WSCall_imagesURLs.Remove(usedUrl);
                 }
             } catch (Exception e) {
                 Debug.LogError(e);
             }
 
+            // The URL is freed after the callbacks run, even if one threw, so later image calls
+            // for it start a new download.
+            _WSCall_imagesURLs.Remove(usedUrl);
+
             // The finished request is always removed, even if a callback threw, so the loop keeps
             // moving.
             _WSCalls.RemoveAt(_cTIdx);
             _cTIdx = 0;
+            request.Dispose();
         }
         _calling = false;
     }

@@ -2,6 +2,7 @@ using Newtonsoft.Json;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Runtime.InteropServices;
 using SunCubeStudio.Localization;
@@ -204,7 +205,7 @@ public class VersionChecker : MonoBehaviour {
                     timer = 0.0f;
                 }
 
-                slider.value = (ConvertBytesToMegabytes(www.bytesDownloaded) / float.Parse(fileSize)) / 2f;
+                slider.value = (ConvertBytesToMegabytes(www.bytesDownloaded) / float.Parse(fileSize, CultureInfo.InvariantCulture)) / 2f;
                 yield return new WaitForSeconds(.1f);
             }
             if (failed || !string.IsNullOrEmpty(www.error)) {
