@@ -1,5 +1,5 @@
 // Stand-in for the localization add-on's service (SunCubeStudio.Localization): the launcher's texts,
-// by language, from Localization.json (002_part/Resources), which the build copies beside the program.
+// by language, from Localization.json (src/Resources), which the build copies beside the program.
 using System;
 using System.Collections.Generic;
 using System.IO;
