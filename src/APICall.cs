@@ -11,13 +11,13 @@ using UnityEngine.UI;
 /// run.
 /// </summary>
 public class APICall : MonoBehaviour {
-    private const string url_get_Psformat = "{0}={1}&";
+    private const string url_get_paramFormat = "{0}={1}&";
     private const string url_get_format = "{0}?{1}";
-    private const string url_get_format2 = "{0}{1}";
+    private const string url_get_noQueryFormat = "{0}{1}";
 
-    private static string cPs = string.Empty;
-    private static int _cTIdx = 0;
-    private static Texture2D t;
+    private static string _queryString = string.Empty;
+    private static int _targetIdx = 0;
+    private static Texture2D _spriteTexture;
     public class WSRequest {
         public UnityWebRequest webRequest;
         public Action<UnityWebRequest> onSuccess;
@@ -98,15 +98,15 @@ public class APICall : MonoBehaviour {
     public static void GET(string in_url, Dictionary<string, string> in_params = null, Action<UnityWebRequest> in_onSuccess = null, Action<UnityWebRequest> in_onError = null, bool in_isHighPriority = false) {
         // The query buffer is static and rebuilt on every call. Each pair ends with '&', so
         // {a:"1"} gives "url?a=1&".
-        cPs = string.Empty;
+        _queryString = string.Empty;
         if (in_params != null) {
             foreach (KeyValuePair<string, string> item in in_params) {
-                cPs += string.Format(url_get_Psformat, item.Key, WWW.EscapeURL(item.Value));
+                _queryString += string.Format(url_get_paramFormat, item.Key, WWW.EscapeURL(item.Value));
             }
         }
 
         WSRequest wsr = new WSRequest {
-            webRequest = UnityWebRequest.Get(string.Format(!string.IsNullOrEmpty(cPs) ? url_get_format : url_get_format2, in_url, cPs)),
+            webRequest = UnityWebRequest.Get(string.Format(!string.IsNullOrEmpty(_queryString) ? url_get_format : url_get_noQueryFormat, in_url, _queryString)),
             onSuccess = in_onSuccess,
             onError = in_onError
         };
@@ -170,9 +170,9 @@ public class APICall : MonoBehaviour {
             WSRequest wsr = new WSRequest {
                 webRequest = UnityWebRequestTexture.GetTexture(in_url),
                 onSuccess = response => {
-                    t = DownloadHandlerTexture.GetContent(response);
+                    _spriteTexture = DownloadHandlerTexture.GetContent(response);
                     if (in_onSuccess != null) {
-                        in_onSuccess(Sprite.Create(t, new Rect(0f, 0f, t.width, t.height), new Vector2(0f, 0f)));
+                        in_onSuccess(Sprite.Create(_spriteTexture, new Rect(0f, 0f, _spriteTexture.width, _spriteTexture.height), new Vector2(0f, 0f)));
                     }
                 },
                 onError = in_onError,
@@ -268,8 +268,8 @@ public class APICall : MonoBehaviour {
 
             // The finished request is always removed, even if a callback threw, so the loop keeps
             // moving.
-            _WSCalls.RemoveAt(_cTIdx);
-            _cTIdx = 0;
+            _WSCalls.RemoveAt(_targetIdx);
+            _targetIdx = 0;
             request.Dispose();
         }
         _calling = false;
@@ -295,5 +295,5 @@ public class APICall : MonoBehaviour {
     /// <summary>
     /// Returns null when the index is past the end of the queue.
     /// </summary>
-    private static WSRequest _targetWSC { get { return _WSCalls.Count > _cTIdx ? _WSCalls[_cTIdx] : null; } }
+    private static WSRequest _targetWSC { get { return _WSCalls.Count > _targetIdx ? _WSCalls[_targetIdx] : null; } }
 }
