@@ -56,7 +56,7 @@ public class VersionChecker : MonoBehaviour {
             if (string.IsNullOrEmpty(LatestVersion)) {
                 GetVersionNumber();
             } else {
-                StpCoroutine();
+                StopGetGame();
                 StartCoroutine("GetGame");
             }
             Play.gameObject.SetActive(false);
@@ -95,8 +95,7 @@ public class VersionChecker : MonoBehaviour {
 
 	void CheckOtherInstance() {
         try {
-            Process[] processes = null;
-            processes = Process.GetProcessesByName(Application.productName);
+            Process[] processes = Process.GetProcessesByName(Application.productName);
             if (processes.Length > 1) {
                 Application.Quit(); 
             } 
@@ -127,12 +126,12 @@ public class VersionChecker : MonoBehaviour {
 		}
 
 		string url = @"https://downloads.cardgame.example/PCFolder/PcVersion.php"; 
-        Dictionary<string, string> postData = new Dictionary<string, string>() {
+        Dictionary<string, string> queryParams = new Dictionary<string, string>() {
             {"cBuildVersion", PlayerPrefs.GetString("gv", "0")},
             {"platform", platformUsed }
         };  
 
-        APICall.GET(url, postData, sResult => {
+        APICall.GET(url, queryParams, sResult => {
             try {
                 Dictionary<string, string> nJson = JsonConvert.DeserializeObject<Dictionary<string, string>>(sResult.downloadHandler.text);
 
@@ -173,7 +172,7 @@ public class VersionChecker : MonoBehaviour {
         Instance.slider.gameObject.SetActive(false);
     }
 
-    void StpCoroutine() {
+    void StopGetGame() {
         StopCoroutine("GetGame");
     }
 
@@ -216,13 +215,12 @@ public class VersionChecker : MonoBehaviour {
 
             slider.value = 0.5f;
             if (string.IsNullOrEmpty(www.error)) {
-                string saveFilePath = zipFilePath;
                 if (Directory.Exists(mainPath)) {
                     Directory.Delete(mainPath, true);
                 }
 
                 Directory.CreateDirectory(mainPath);
-                using (var fileStream = new FileStream(saveFilePath, FileMode.Create)) {
+                using (var fileStream = new FileStream(zipFilePath, FileMode.Create)) {
                     fileStream.Write(www.bytes, 0, www.bytes.Length);
                     fileStream.Close();
                     fileStream.Dispose();
