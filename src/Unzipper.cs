@@ -13,11 +13,10 @@ public class Unzipper : MonoBehaviour {
     }
 
     public static IEnumerator Unzip(string zipToUnpack, string unpackDirectory) {
-        string zipPath = zipToUnpack;
-        if (!File.Exists(zipPath)) {
+        if (!File.Exists(zipToUnpack)) {
             yield break;
         }
-        yield return Instance.StartCoroutine(DecompressWithTerminal(zipPath, unpackDirectory));
+        yield return Instance.StartCoroutine(DecompressWithTerminal(zipToUnpack, unpackDirectory));
     }
 
     static void DecompressAllTogether(string zipToUnpack, string unpackDirectory) {
@@ -43,7 +42,7 @@ public class Unzipper : MonoBehaviour {
             foreach (var file in zip) {
                 file.Extract(unpackDirectory, ExtractExistingFileAction.OverwriteSilently);
                 step++;
-                progress = (((float)step / ((float)zip.Count * 1f)) / 2) + 0.5f;
+                progress = ((float)step / zip.Count / 2) + 0.5f;
                 VersionChecker._Slider.value = progress;   
                 if (progress >= 1f) {
                     Debug.Log("status: Extracting finished.");

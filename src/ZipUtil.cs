@@ -13,14 +13,14 @@ public class ZipUtil
         float percent = 0f;
         Directory.CreateDirectory (unpackDirectory);
         using (ZipFile zip = ZipFile.Read(zipToUnpack)) {
-            int xx = 0;
+            int step = 0;
             foreach (ZipEntry e in zip) {
                 EnsureInsideDirectory(unpackDirectory, e.FileName);
                 e.Extract(unpackDirectory, ExtractExistingFileAction.OverwriteSilently);
-                xx++;	
+                step++;	
                 // Multiplying by 1.0f forces float division; integer division would report 0 until
                 // the last entry.
-                percent = (xx / (zip.Count * 1.0f));
+                percent = (step / (zip.Count * 1.0f));
                 Debug.Log("progress: " + percent);
             }
         }
